@@ -120,7 +120,7 @@ namespace TL_connect_Edit
             if (!Page.IsPostBack)
             {
                 //Load data
-                if (dokID.Length > 0)
+                if (dokID.Length > 0 && dokID != "Not set yet...")
                 {
                     if (dbType == "postgres")
                     {
@@ -275,7 +275,7 @@ namespace TL_connect_Edit
         #region database functions PostgreSQL
         private void SetBlankServitutPostGRES(string dokID)
         {
-            NpgsqlConnection conn = new NpgsqlConnection(cs);
+            using NpgsqlConnection conn = new NpgsqlConnection(cs);
             conn.Open();
             string SQL = "SELECT dokid::text, servituttekst, doklink, '' as paatalecvr, paataleberettiget FROM " + dbSchema + ".vw_tingbog_servitut_udbredelse where dokid=@dokid::uuid";
             NpgsqlCommand cmd = new NpgsqlCommand(SQL, conn);
@@ -384,7 +384,7 @@ namespace TL_connect_Edit
         }
         private bool LoadServitutFromDBpostGRES(string dokID)
         {
-            NpgsqlConnection conn = new NpgsqlConnection(cs);
+            using NpgsqlConnection conn = new NpgsqlConnection(cs);
             conn.Open();
             string SQL = "SELECT gid, dokid, noter, paatalecvr, paataleberettiget, akt, fra_side, til_side, \"user\", oprettet, servituttekst FROM " + dbSchema + ".tl_customdata where dokid=@dokid::uuid and enddate is null";
             NpgsqlCommand cmd = new NpgsqlCommand(SQL, conn);
@@ -570,7 +570,7 @@ namespace TL_connect_Edit
         }
         private bool LoadHistorikFromDBpostGRES(string dokID)
         {
-            NpgsqlConnection conn = new NpgsqlConnection(cs);
+            using NpgsqlConnection conn = new NpgsqlConnection(cs);
             conn.Open();
             string SQL = "SELECT noter, \"user\", case when startdate is null then oprettet else startdate end as startdate FROM " + dbSchema + ".tl_customdata where dokid=@dokid::uuid and enddate is not null order by startdate asc";
             NpgsqlCommand cmd = new NpgsqlCommand(SQL, conn);
@@ -635,7 +635,7 @@ namespace TL_connect_Edit
         private void SaveServitutToDBpostGRES()
         {
             string SQL;
-            NpgsqlConnection conn = new NpgsqlConnection(cs);
+            using NpgsqlConnection conn = new NpgsqlConnection(cs);
             conn.Open();
 
             //Rediger til og læg standard data i database
