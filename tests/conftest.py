@@ -2,6 +2,7 @@
 import os
 import re
 import subprocess
+import time
 from html import unescape
 from html.parser import HTMLParser
 
@@ -98,3 +99,24 @@ class Page:
             data["__EVENTTARGET"] = self.key(target)
         self._load(self.s.post(self.url, data=data))
         return self
+
+
+@pytest.fixture
+def settings():
+    """Overrides Web.config's appSettings through local.config for one test; the site restarts on each change."""
+    path = os.path.join(ROOT, "src", "TL-connect_Edit", "local.config")
+
+    def apply(**values):
+        with open(path, "w") as f:
+            f.write("<appSettings>%s</appSettings>" % "".join(
+                '<add key="%s" value="%s" />' % kv for kv in values.items()))
+        restart()
+
+    def restart():
+        os.utime(os.path.join(ROOT, "src", "TL-connect_Edit", "Web.config"))
+        time.sleep(1.5)
+
+    yield apply
+    if os.path.exists(path):
+        os.remove(path)
+        restart()

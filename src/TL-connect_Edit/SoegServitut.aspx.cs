@@ -598,6 +598,8 @@ namespace TL_connect_Edit
         
         protected void handlePaging(object sender, EventArgs e)
         {
+          _exact = exactOption.Checked;
+          _allkommuner = kommuneOption.Checked;
           if (txtSearchServitut.Text == "")
           {
             ArrayList emptyList = new ArrayList();
@@ -688,7 +690,7 @@ namespace TL_connect_Edit
                                 highlight += hg + " ";
                             aktResultList.Add(new AktResult(kommuneDict, hitCounter += 1, (string) h["_id"], (string) h["_index"], (string) h["_score"],
                                     highlight, (string) h["_source"]["akt"], (string) h["_source"]["page"],
-                                    (string[]) h["_source"]["komkode"],
+                                    (string[]) h["_source"]["komkode"].ToObject<string[]>(),
                                     (string) h["_type"], counter += 1,
                                     (string) h["_source"]["overskrift"],
                                     (string) h["_source"]["kategori"],
