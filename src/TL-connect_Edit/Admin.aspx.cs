@@ -888,7 +888,7 @@ namespace TL_connect_Edit
             var client = new HttpClient();
             var content = new StringContent(aa, Encoding.UTF8, "application/json");
 
-            client.BaseAddress = new Uri("https://api.example/TLAPI/v2/admin/" + loadKundeID + "?token=" + oldkey);
+            client.BaseAddress = new Uri(ConfigurationManager.AppSettings["adminURL"] + loadKundeID + "?token=" + oldkey);
             var response = await client.PostAsync("", content);
             var responseString = await response.Content.ReadAsStringAsync();
             Console.WriteLine(responseString);
