@@ -14,21 +14,36 @@ KEY = "3f6c1e0a9b2d4c7e8f1a2b3c4d5e6f70"
 ROOT = os.path.dirname(os.path.dirname(os.path.abspath(__file__)))
 
 
-def psql(sql):
+SITE = os.path.join(ROOT, "src", "TL-connect_Edit")
+
+
+def psql(sql, db="tlconnect"):
     env = dict(os.environ, PGPASSWORD="tlconnect")
-    return subprocess.run(["psql", "-qAt", "-h", "127.0.0.1", "-U", "tlconnect", "-d", "tlconnect", "-c", sql],
+    return subprocess.run(["psql", "-qAt", "-h", "127.0.0.1", "-U", "tlconnect", "-d", db, "-c", sql],
                           env=env, capture_output=True, text=True, check=True).stdout.strip()
 
 
 @pytest.fixture(autouse=True)
 def fresh_db():
-    psql(open(os.path.join(ROOT, "db", "postgres.sql")).read())
+    subprocess.run([os.path.join(ROOT, "run.sh"), "databases"], check=True)
+
+
+def use_settings(**values):
+    """Overrides Web.config's appSettings through local.config (none: back to Web.config's); the site restarts."""
+    path = os.path.join(SITE, "local.config")
+    if values:
+        with open(path, "w") as f:
+            f.write("<appSettings>%s</appSettings>" % "".join('<add key="%s" value="%s" />' % kv for kv in values.items()))
+    elif os.path.exists(path):
+        os.remove(path)
+    os.utime(os.path.join(SITE, "Web.config"))
+    time.sleep(1.5)
 
 
 class _Form(HTMLParser):
     def __init__(self):
         super().__init__()
-        self.fields, self.options, self._select, self._textarea = {}, {}, None, None
+        self.fields, self._select, self._textarea = {}, None, None
 
     def handle_starttag(self, tag, attrs):
         a = dict(attrs)
@@ -41,11 +56,9 @@ class _Form(HTMLParser):
         elif tag == "textarea" and name:
             self._textarea, self.fields[name] = name, ""
         elif tag == "select" and name:
-            self._select, self.options[name] = name, []
-        elif tag == "option" and self._select:
-            self.options[self._select].append(a.get("value"))
-            if "selected" in a:
-                self.fields[self._select] = a.get("value")
+            self._select = name
+        elif tag == "option" and self._select and "selected" in a:
+            self.fields[self._select] = a.get("value")
 
     def handle_data(self, data):
         if self._textarea:
@@ -71,7 +84,7 @@ class Page:
         self.url, self.html = resp.url, resp.text
         form = _Form()
         form.feed(self.html)
-        self.fields, self.options = form.fields, form.options
+        self.fields = form.fields
 
     def field(self, name):
         return next(v for k, v in self.fields.items() if k.endswith("$" + name))
@@ -89,10 +102,7 @@ class Page:
     def post(self, button=None, target=None, argument="", **values):
         data = dict(self.fields, __EVENTTARGET="", __EVENTARGUMENT=argument)
         for name, value in values.items():
-            if value is None:
-                data.pop(self.key(name), None)
-            else:
-                data[self.key(name)] = value
+            data[self.key(name)] = value
         if button:
             data[self.key(button)] = "x"
         if target:
@@ -103,20 +113,5 @@ class Page:
 
 @pytest.fixture
 def settings():
-    """Overrides Web.config's appSettings through local.config for one test; the site restarts on each change."""
-    path = os.path.join(ROOT, "src", "TL-connect_Edit", "local.config")
-
-    def apply(**values):
-        with open(path, "w") as f:
-            f.write("<appSettings>%s</appSettings>" % "".join(
-                '<add key="%s" value="%s" />' % kv for kv in values.items()))
-        restart()
-
-    def restart():
-        os.utime(os.path.join(ROOT, "src", "TL-connect_Edit", "Web.config"))
-        time.sleep(1.5)
-
-    yield apply
-    if os.path.exists(path):
-        os.remove(path)
-        restart()
+    yield use_settings
+    use_settings()
