@@ -99,8 +99,8 @@ class Page:
     def shows(self, id_):
         return re.search(r'id="[^"]*_%s"' % re.escape(id_), self.html) is not None
 
-    def post(self, button=None, target=None, argument="", **values):
-        data = dict(self.fields, __EVENTTARGET="", __EVENTARGUMENT=argument)
+    def post(self, button=None, target=None, **values):
+        data = dict(self.fields, __EVENTTARGET="", __EVENTARGUMENT="")
         for name, value in values.items():
             data[self.key(name)] = value
         if button:
@@ -109,6 +109,11 @@ class Page:
             data["__EVENTTARGET"] = self.key(target)
         self._load(self.s.post(self.url, data=data))
         return self
+
+
+def restore_tlapi_key(current):
+    """Gives the TLAPI stand-in the sample key back after a test changed it."""
+    requests.post("http://127.0.0.1:5080/TLAPI/v2/admin/1?token=" + current, json={"apikey": KEY})
 
 
 @pytest.fixture

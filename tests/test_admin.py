@@ -1,9 +1,7 @@
 """The admin page, Admin.aspx: categories, subcategories, search words, and a new API key."""
 import re
 
-import requests
-
-from conftest import KEY, Page, psql
+from conftest import KEY, Page, psql, restore_tlapi_key
 
 
 def lists(p):
@@ -53,4 +51,4 @@ def test_new_api_key_replaces_the_old_one():
         search = Page("SoegServitut.aspx?apikey=" + new).post("btnSearchServitut", txtSearchServitut="vej")
         assert search.shows("divSearchResult")
     finally:
-        requests.post("http://127.0.0.1:5080/TLAPI/v2/admin/1?token=" + new, json={"apikey": KEY})
+        restore_tlapi_key(new)

@@ -27,7 +27,7 @@ def test_hits_show_and_the_pager_moves_through_them():
     assert links(p) == first
     p.post(target="lbNext").post(target="lbFirst")
     assert p.text("lblpage") == "Side 1" and links(p) == first
-    p.post(target="lbNext").post(target="lbPaging", argument="")
+    p.post(target="lbNext").post(target="lbPaging")
     assert p.text("lblpage") == "Side 1"
 
 

@@ -1,8 +1,7 @@
 """dbType sqlserver: the SQL Server branches of the jobs, through the SQL Server stand-in to its PostgreSQL mirror."""
 import pytest
-import requests
 
-from conftest import KEY, Page, psql, use_settings
+from conftest import KEY, Page, psql, restore_tlapi_key, use_settings
 from test_admin import lists
 from test_editor import DOK
 
@@ -50,4 +49,4 @@ def test_new_api_key_and_the_key_checks():
         search = Page("SoegServitut.aspx?apikey=" + new).post("btnSearchServitut", txtSearchServitut="vej")
         assert search.shows("divSearchResult")
     finally:
-        requests.post("http://127.0.0.1:5080/TLAPI/v2/admin/1?token=" + new, json={"apikey": KEY})
+        restore_tlapi_key(new)
