@@ -33,7 +33,11 @@ if [ -n "$missing" ]; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y $missing
 fi
 
-service postgresql start
+if ! pg_isready -q -h 127.0.0.1; then
+    # a machine that stopped without shutting PostgreSQL down leaves its socket lock, which may name a live pid
+    rm -f /var/run/postgresql/.s.PGSQL.5432.lock
+    service postgresql start
+fi
 pg() { su postgres -c "psql -qtAc \"$1\""; }
 [ "$(pg "SELECT 1 FROM pg_roles WHERE rolname='tlconnect'")" = 1 ] || pg "CREATE ROLE tlconnect LOGIN PASSWORD 'tlconnect'"
 for d in tlconnect tlconnect_sqlserver; do
@@ -45,24 +49,18 @@ dotnet build src/TL-connect_Edit -v q
 dotnet build stubs/Tlapi -v q -o "$RUN/tlapi"
 dotnet build stubs/Tds -v q -o "$RUN/tds"
 
-# stop what an earlier start left running
+# stop what an earlier start, from this or another checkout, left running
 mkdir -p "$RUN/tmp"
-for f in "$RUN"/*.pid; do
-    [ -f "$f" ] && kill "$(cat "$f")" 2>/dev/null || true
-    rm -f "$f"
-done
+pkill -f 'Tlapi\.dll|Tds\.dll|fastcgi-mono-server4|nginx -p .*/\.run/' || true
 sleep 1
 
 setsid nohup dotnet "$RUN/tlapi/Tlapi.dll" 5080 "$KEY" > "$RUN/tlapi.log" 2>&1 &
-echo $! > "$RUN/tlapi.pid"
 setsid nohup dotnet "$RUN/tds/Tds.dll" 1433 127.0.0.1 > "$RUN/tds.log" 2>&1 &
-echo $! > "$RUN/tds.pid"
 rm -f "$SITE/local.config"
 if [ "${1:-}" = sqlserver ]; then
     echo '<appSettings><add key="dbType" value="sqlserver" /></appSettings>' > "$SITE/local.config"
 fi
 setsid nohup fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:9000 > "$RUN/fastcgi.log" 2>&1 &
-echo $! > "$RUN/fastcgi.pid"
 sed "s#@SITE@#$SITE#" conf/nginx.conf > "$RUN/nginx.conf"
 nginx -p "$RUN/" -c "$RUN/nginx.conf"
 
