@@ -82,7 +82,7 @@ while (true)
     var from = int.Parse(query["fromidx"] ?? "0");
     var size = int.Parse(query["size"] ?? "20");
     var page = new JsonArray(hits.OrderByDescending(h => h.Score).Skip(from).Take(size).Select(h => (JsonNode)h.Hit).ToArray());
-    return (200, phrase ? new JsonObject { ["hits"] = new JsonObject { ["total"] = hits.Count, ["hits"] = page } } : page);
+    return (200, phrase ? new JsonObject { ["hits"] = new JsonObject { ["hits"] = page } } : page);
 }
 
 void Reply(HttpListenerResponse response, int status, JsonNode answer)
