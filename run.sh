@@ -57,7 +57,7 @@ sleep 1
 setsid nohup dotnet "$RUN/tlapi/Tlapi.dll" 5080 "$KEY" > "$RUN/tlapi.log" 2>&1 &
 setsid nohup dotnet "$RUN/tds/Tds.dll" 1433 127.0.0.1 > "$RUN/tds.log" 2>&1 &
 rm -f "$SITE/local.config"
-if [ "${1:-}" = sqlserver ]; then
+if [ "${2:-}" = sqlserver ]; then
     echo '<appSettings><add key="dbType" value="sqlserver" /></appSettings>' > "$SITE/local.config"
 fi
 setsid nohup fastcgi-mono-server4 /applications=/:"$SITE" /socket=tcp:127.0.0.1:9000 > "$RUN/fastcgi.log" 2>&1 &
