@@ -28,6 +28,13 @@ def fresh_db():
     subprocess.run([os.path.join(ROOT, "run.sh"), "databases"], check=True)
 
 
+def connections(db="tlconnect"):
+    """The connections open to db beside this query's own, once those being closed are gone."""
+    time.sleep(1)
+    sql = "SELECT count(*) FROM pg_stat_activity WHERE datname = current_database() AND pid <> pg_backend_pid()"
+    return int(psql(sql, db))
+
+
 def use_settings(**values):
     """Overrides Web.config's appSettings through local.config (none: back to Web.config's); the site restarts."""
     path = os.path.join(SITE, "local.config")

@@ -25,6 +25,8 @@ def test_note_is_saved_then_replaced_and_kept_in_history():
     assert p.field("txtNoter") == "Vejen er nedlagt"
     history = re.findall(r"<td[^>]*>(.*?)</td>", p.html[p.html.index("historik"):])
     assert history[0] == "anne" and history[2] == "Vejen er flyttet" and len(history) == 3
+    psql("UPDATE tlconnect.tl_customdata SET noter = '<b>Vejen</b> er flyttet' WHERE enddate IS NOT NULL")
+    assert "&lt;b&gt;Vejen&lt;/b&gt; er flyttet</td>" in Page(f"Default.aspx?dokID={DOK}&apikey={KEY}").html
 
 
 def test_empty_cvr_is_refused_while_cvr_is_required():

@@ -1,7 +1,7 @@
 """dbType sqlserver: the SQL Server branches of the jobs, through the SQL Server stand-in to its PostgreSQL mirror."""
 import pytest
 
-from conftest import KEY, Page, psql, restore_tlapi_key, use_settings
+from conftest import KEY, Page, connections, psql, restore_tlapi_key, use_settings
 from test_admin import lists
 from test_editor import DOK
 
@@ -18,6 +18,7 @@ def mssql(sql):
 
 
 def test_editor_saves_and_keeps_history():
+    before = connections("tlconnect_sqlserver")
     p = Page(f"Default.aspx?dokID={DOK}&apikey={KEY}")
     assert p.field("txtPaataleTekst") == "Ejerne af matr.nr. 7b"
     p.post("btnSave", txtNoter="Vejen er flyttet", txtPaataleCVR="29189846", txtUser="anne", txtFraSide="2")
@@ -26,6 +27,9 @@ def test_editor_saves_and_keeps_history():
         "Vejen er flyttet|2|anne|f\nVejen er nedlagt|2|anne|t"
     assert p.text("lblSidstRettet").startswith("Sidst rettet af brugeren: anne den ")
     assert "Vejen er flyttet</td>" in p.html and "40_A_123#page=2" in p.html
+    mssql("UPDATE tlconnect.tl_customdata SET noter = '<b>Vejen</b> er flyttet' WHERE enddate IS NOT NULL")
+    assert "&lt;b&gt;Vejen&lt;/b&gt; er flyttet</td>" in Page(f"Default.aspx?dokID={DOK}&apikey={KEY}").html
+    assert connections("tlconnect_sqlserver") <= before
 
 
 def test_admin_lists_one_row_a_search_word():

@@ -616,7 +616,7 @@ namespace TL_connect_Edit
 
                 TableCell cellBruger = new TableCell();
                 cellBruger.Width = new Unit("15%");
-                cellBruger.Text = brugere[i].ToString();
+                cellBruger.Text = HttpUtility.HtmlEncode(brugere[i].ToString());
                 row.Cells.Add(cellBruger);
 
                 TableCell cellDatotid = new TableCell();
@@ -626,7 +626,7 @@ namespace TL_connect_Edit
 
                 TableCell cellNote = new TableCell();
                 cellNote.Width = new Unit("65%");
-                cellNote.Text = noter[i].ToString();
+                cellNote.Text = HttpUtility.HtmlEncode(noter[i].ToString());
                 row.Cells.Add(cellNote);
             }
 
@@ -695,7 +695,7 @@ namespace TL_connect_Edit
         #region database functions SQL Server
         private void SetBlankServitutSQLserver(string dokID)
         {
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
             string SQL = "SELECT dokid, servituttekst,doklink, '' as paatalecvr, paataleberettiget FROM " + dbSchema + ".vw_tingbog_servitut_udbredelse where dokid=@dokid";
             SqlCommand cmd = new SqlCommand(SQL, conn);
@@ -803,7 +803,7 @@ namespace TL_connect_Edit
         }
         private bool LoadServitutFromDBsqlServer(string dokID)
         {
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
             string SQL = "SELECT gid, dokid, noter, paatalecvr, paataleberettiget, akt, fra_side, til_side, \"user\", oprettet, servituttekst FROM " + dbSchema + ".tl_customdata where dokid=@dokid and enddate is null";
             SqlCommand cmd = new SqlCommand(SQL, conn);
@@ -984,7 +984,7 @@ namespace TL_connect_Edit
         }
         private bool LoadHistorikFromDBsqlServer(string dokID)
         {
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
             string SQL = "SELECT noter, \"user\", case when startdate is null then oprettet else startdate end as startdate FROM " + dbSchema + ".tl_customdata where dokid=@dokid and enddate is not null order by startdate asc";
             SqlCommand cmd = new SqlCommand(SQL, conn);
@@ -1029,7 +1029,7 @@ namespace TL_connect_Edit
 
                 TableCell cellBruger = new TableCell();
                 cellBruger.Width = new Unit("15%");
-                cellBruger.Text = brugere[i].ToString();
+                cellBruger.Text = HttpUtility.HtmlEncode(brugere[i].ToString());
                 row.Cells.Add(cellBruger);
 
                 TableCell cellDatotid = new TableCell();
@@ -1039,7 +1039,7 @@ namespace TL_connect_Edit
 
                 TableCell cellNote = new TableCell();
                 cellNote.Width = new Unit("65%");
-                cellNote.Text = noter[i].ToString();
+                cellNote.Text = HttpUtility.HtmlEncode(noter[i].ToString());
                 row.Cells.Add(cellNote);
             }
 
@@ -1048,7 +1048,7 @@ namespace TL_connect_Edit
         private void SaveServitutToDBsqlServer()
         {
             string SQL;
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
 
             //Rediger til og læg standard data i database
