@@ -1,7 +1,7 @@
 """The admin page, Admin.aspx: categories, subcategories, search words, and a new API key."""
 import re
 
-from conftest import KEY, Page, psql, restore_tlapi_key
+from conftest import KEY, Page, connections, psql, restore_tlapi_key
 
 
 def lists(p):
@@ -14,6 +14,7 @@ def table():
 
 
 def test_categories_subcategories_and_search_words():
+    before = connections()
     p = Page("Admin.aspx?apikey=" + KEY)
     assert p.field("txtAPIkey") == KEY and 'value="https://servitut-api.example/TLAPI/v1/export/"' in p.html
     p.post("btnKatNy", txtKat="Vej").post("btnKatNy", txtKat="Hegn")
@@ -29,6 +30,7 @@ def test_categories_subcategories_and_search_words():
     assert lists(p)[1] == ["Andet"] and "Adgang" not in table()
     p.post(target="lstKategori", lstKategori="Hegn").post("btnKatSlet")
     assert lists(p)[0] == ["Vej"] and table() == "Vej|Andet|"
+    assert connections() <= before
 
 
 def test_empty_duplicate_and_andet_are_refused():

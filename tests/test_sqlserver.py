@@ -33,6 +33,7 @@ def test_editor_saves_and_keeps_history():
 
 
 def test_admin_lists_one_row_a_search_word():
+    before = connections("tlconnect_sqlserver")
     p = Page("Admin.aspx?apikey=" + KEY)
     p.post("btnKatNy", txtKat="Vej").post(target="lstKategori", lstKategori="Vej")
     p.post("btnSubKatNy", txtSubKat="Adgang").post(target="lstSubKategori", lstSubKategori="Adgang")
@@ -40,6 +41,8 @@ def test_admin_lists_one_row_a_search_word():
     assert mssql("SELECT * FROM tlconnect.kategori ORDER BY soegeord") == "Vej|Adgang|fortov\nVej|Adgang|sti"
     p.post(target="lstSoegeOrd", lstSoegeOrd="sti").post("btnSoegeOrdSlet")
     assert lists(p) == [["Vej"], ["Adgang"], ["fortov"]] and mssql("SELECT count(*) FROM tlconnect.kategori") == "1"
+    assert "SqlException" in p.post("btnSoegeOrdNy", txtSoegeOrd="s" * 201).html
+    assert connections("tlconnect_sqlserver") <= before
 
 
 def test_new_api_key_and_the_key_checks():

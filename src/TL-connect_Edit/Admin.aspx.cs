@@ -249,13 +249,13 @@ namespace TL_connect_Edit
             if (!lstSubKategori.Items.Contains(new ListItem(txtSubKat.Text)))
             {
                 // Postgre
-                NpgsqlConnection conn = new NpgsqlConnection(cs);
+                using NpgsqlConnection conn = new NpgsqlConnection(cs);
                 conn.Open();
 
                 string qry = "INSERT INTO " + dbSchema + ".kategori (overkategori, kategori) VALUES (@kat, 'Andet')";
                 NpgsqlCommand cmd = new NpgsqlCommand(qry, conn);
                 cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
-                cmd.ExecuteNonQueryAsync();
+                cmd.ExecuteNonQuery();
             }
         }
         private void SaveKategoriSQL()
@@ -264,38 +264,38 @@ namespace TL_connect_Edit
             if (!lstSubKategori.Items.Contains(new ListItem(txtSubKat.Text)))
             {
                 // SQL server
-                SqlConnection conn = new SqlConnection(cs);
+                using SqlConnection conn = new SqlConnection(cs);
                 conn.Open();
 
                 string qry = "INSERT INTO " + dbSchema + ".kategori (kategori) VALUES (@kat)";
                 SqlCommand cmd = new SqlCommand(qry, conn);
                 cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
-                cmd.ExecuteNonQueryAsync();
+                cmd.ExecuteNonQuery();
             }
         }
         private void DeleteKategori()
         {
             // Slet data i tabellen "kategori"
             // Postgre
-            NpgsqlConnection conn = new NpgsqlConnection(cs);
+            using NpgsqlConnection conn = new NpgsqlConnection(cs);
             conn.Open();
 
             string qry = "DELETE FROM " + dbSchema + ".kategori WHERE overkategori=@kat";
             NpgsqlCommand cmd = new NpgsqlCommand(qry, conn);
             cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
-            cmd.ExecuteNonQueryAsync();
+            cmd.ExecuteNonQuery();
         }
         private void DeleteKategoriSQL()
         {
             // Slet data i tabellen "kategori"
             // SQL server
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
 
             string qry = "DELETE FROM " + dbSchema + ".kategori WHERE kategori=@kat";
             SqlCommand cmd = new SqlCommand(qry, conn);
             cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
-            cmd.ExecuteNonQueryAsync();
+            cmd.ExecuteNonQuery();
         }
         private void LoadSubKategorier(string kat)
         {
@@ -377,61 +377,61 @@ namespace TL_connect_Edit
         {
             // Gem data i tabellen "kategori" --> UnderKATEGORI
             // Postgre
-            NpgsqlConnection conn = new NpgsqlConnection(cs);
+            using NpgsqlConnection conn = new NpgsqlConnection(cs);
             conn.Open();
 
             string qry = "INSERT INTO " + dbSchema + ".kategori (overkategori, kategori) VALUES (@kat, @subKat)";
             NpgsqlCommand cmd = new NpgsqlCommand(qry, conn);
             cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd.Parameters.AddWithValue("subKat", this.txtSubKat.Text);
-            cmd.ExecuteNonQueryAsync();
+            cmd.ExecuteNonQuery();
         }
         private void SaveSubKategoriSQL()
         {
             // Gem data i tabellen "kategori" --> UnderKATEGORI
             // SQL server
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
 
             string qry = "INSERT INTO " + dbSchema + ".kategori (kategori, underkategori) VALUES (@kat, @subKat)";
             SqlCommand cmd = new SqlCommand(qry, conn);
             cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd.Parameters.AddWithValue("subKat", this.txtSubKat.Text);
-            cmd.ExecuteNonQueryAsync();
+            cmd.ExecuteNonQuery();
 
-            SqlConnection conn2 = new SqlConnection(cs);
+            using SqlConnection conn2 = new SqlConnection(cs);
             conn2.Open();
 
             string qry2 = "DELETE " + dbSchema + ".kategori WHERE kategori = @kat and (underkategori is null or underkategori = '')";
             SqlCommand cmd2 = new SqlCommand(qry2, conn2);
             cmd2.Parameters.AddWithValue("kat", this.txtKat.Text);
-            cmd2.ExecuteNonQueryAsync();
+            cmd2.ExecuteNonQuery();
         }
         private void DeleteSubKategori()
         {
             // Slet data i tabellen "kategori"
             // Postgre
-            NpgsqlConnection conn = new NpgsqlConnection(cs);
+            using NpgsqlConnection conn = new NpgsqlConnection(cs);
             conn.Open();
 
             string qry = "DELETE FROM " + dbSchema + ".kategori WHERE overkategori=@kat AND kategori=@subK";
             NpgsqlCommand cmd = new NpgsqlCommand(qry, conn);
             cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd.Parameters.AddWithValue("subK", this.txtSubKat.Text);
-            cmd.ExecuteNonQueryAsync();
+            cmd.ExecuteNonQuery();
         }
         private void DeleteSubKategoriSQL()
         {
             // Slet data i tabellen "kategori"
             // SQL server
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
 
             string qry = "DELETE FROM " + dbSchema + ".kategori WHERE kategori=@kat AND underkategori=@subK";
             SqlCommand cmd = new SqlCommand(qry, conn);
             cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd.Parameters.AddWithValue("subK", this.txtSubKat.Text);
-            cmd.ExecuteNonQueryAsync();
+            cmd.ExecuteNonQuery();
         }
 
         private void SaveSoegeOrd()
@@ -444,7 +444,7 @@ namespace TL_connect_Edit
                 gemListe.Add(lstSoegeOrd.Items[i].Text);
             }
             // Postgre
-            NpgsqlConnection conn = new NpgsqlConnection(cs);
+            using NpgsqlConnection conn = new NpgsqlConnection(cs);
             conn.Open();
 
             string qry = "UPDATE " + dbSchema + ".kategori SET soegeord=@sord WHERE overkategori=@kat AND kategori=@subK";
@@ -452,14 +452,14 @@ namespace TL_connect_Edit
             cmd.Parameters.AddWithValue("sord", gemListe);
             cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd.Parameters.AddWithValue("subK", this.txtSubKat.Text);
-            cmd.ExecuteNonQueryAsync();
+            cmd.ExecuteNonQuery();
         }
 
         private void SaveSoegeOrdSQL()
         {
             // Gem data i tabellen "kategori" --> SOEGEORD
             // SQL server
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
 
             string qry = "INSERT INTO " + dbSchema + ".kategori (kategori, underkategori, soegeord) VALUES (@kat, @subKat, @sord)";
@@ -467,16 +467,16 @@ namespace TL_connect_Edit
             cmd.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd.Parameters.AddWithValue("subKat", this.txtSubKat.Text);
             cmd.Parameters.AddWithValue("sord", this.txtSoegeOrd.Text);
-            cmd.ExecuteNonQueryAsync();
+            cmd.ExecuteNonQuery();
 
-            SqlConnection conn2 = new SqlConnection(cs);
+            using SqlConnection conn2 = new SqlConnection(cs);
             conn2.Open();
 
             string qry2 = "DELETE " + dbSchema + ".kategori WHERE kategori = @kat and underkategori = @subKat and (soegeord is null or soegeord = '')";
             SqlCommand cmd2 = new SqlCommand(qry2, conn2);
             cmd2.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd2.Parameters.AddWithValue("subKat", this.txtSubKat.Text);
-            cmd2.ExecuteNonQueryAsync();
+            cmd2.ExecuteNonQuery();
         }
         private void LoadSoegeOrd(string kat, string subKat)
         {
@@ -564,7 +564,7 @@ namespace TL_connect_Edit
         {
             // Slet data i tabellen "kategori"
             // SQL server
-            SqlConnection conn = new SqlConnection(cs);
+            using SqlConnection conn = new SqlConnection(cs);
             conn.Open();
 
             string qry = "DELETE FROM " + dbSchema + ".kategori WHERE kategori=@kat AND underkategori=@subKat and soegeord=@sord";
