@@ -15,6 +15,7 @@ def search(text, **options):
 
 
 def test_hits_show_and_the_pager_moves_through_them():
+    assert len(links(search("færdsel"))) == 3
     p = search("vej")
     assert p.text("kommuneLabel") == "Resultat af søgning  København,  Frederiksberg kommuner."
     first = links(p)
@@ -29,6 +30,7 @@ def test_hits_show_and_the_pager_moves_through_them():
     assert p.text("lblpage") == "Side 1" and links(p) == first
     p.post(target="lbNext").post(target="lbPaging")
     assert p.text("lblpage") == "Side 1"
+    assert p.post(target="lbLast").text("lblpage") == "Side 2"
 
 
 def test_exact_and_whole_tingbog_options_hold_while_paging():
@@ -50,6 +52,7 @@ def test_phrase_search_and_a_stopped_service(settings):
     assert links(search("god stand", kommuneOption="on")) == ["akt/40_A_100#page=1", "akt/42_A_106#page=3",
                                                              "akt/40_A_112#page=1", "akt/42_A_118#page=3"]
     assert search("stand god").shows("divSearchFail")
+    assert "Ingen lokation fundet" in search("fiskeri fra bredden").html
 
     settings(searchURL="http://127.0.0.1:5099/TLAPI/v1/search/?token={0}")
     p = search("vej")

@@ -647,7 +647,7 @@ namespace TL_connect_Edit
                   var content = new KommuneQuery<string, string[]>(txtSearchServitut.Text, ki);
                   data = JsonConvert.SerializeObject(content);
                 }
-                var encoding = new ASCIIEncoding();
+                var encoding = new UTF8Encoding();
                 var postdata = encoding.GetBytes(data);
 
                 var searchURL = urlToInvoke + "&exact=" + (_exact.ToString()).ToLower() + "&fromidx=" + CurrentPage * _pageSize + "&size=" + _pageSize;
@@ -690,7 +690,7 @@ namespace TL_connect_Edit
                                 highlight += hg + " ";
                             aktResultList.Add(new AktResult(kommuneDict, hitCounter += 1, (string) h["_id"], (string) h["_index"], (string) h["_score"],
                                     highlight, (string) h["_source"]["akt"], (string) h["_source"]["page"],
-                                    (string[]) h["_source"]["komkode"].ToObject<string[]>(),
+                                    (string[]) h["_source"]["komkode"]?.ToObject<string[]>(),
                                     (string) h["_type"], counter += 1,
                                     (string) h["_source"]["overskrift"],
                                     (string) h["_source"]["kategori"],
@@ -732,6 +732,9 @@ namespace TL_connect_Edit
                     _pgsource.DataSource = aktResultList;
                     _pgsource.AllowPaging = true;
                     _pgsource.PageSize = _pageSize;
+                    // the service answers one page at a time: count the pages up to this one, and the next when this one is full
+                    _pgsource.AllowCustomPaging = true;
+                    _pgsource.VirtualCount = CurrentPage * _pageSize + aktResultList.Count + (aktResultList.Count == _pageSize ? 1 : 0);
                     _pgsource.CurrentPageIndex = CurrentPage;
                     ViewState["TotalPages"] = _pgsource.PageCount;
                     lblpage.Text = "Side " + (CurrentPage + 1);

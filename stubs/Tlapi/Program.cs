@@ -53,7 +53,7 @@ while (true)
     foreach (var doc in docs)
     {
         var source = doc["_source"];
-        if (kommuner != null && !source["komkode"].AsArray().Any(k => kommuner.Contains((string)k)))
+        if (kommuner != null && source["komkode"]?.AsArray().Any(k => kommuner.Contains((string)k)) != true)
             continue;
         var content = (string)source["content"];
         var matches = patterns.SelectMany(p => p.Matches(content)).OrderBy(m => m.Index).ToList();
