@@ -82,7 +82,7 @@ namespace TL_connect_Edit
 
         private bool GetUsername(ref string uName)
         {
-            string userName = HttpContext.Current.User.Identity.Name.ToString();
+            string userName = HttpContext.Current.User.Identity.Name;
             if (userName != string.Empty)
             {
                 uName = userName.Substring(userName.LastIndexOf("\\") + 1);
@@ -111,7 +111,7 @@ namespace TL_connect_Edit
                     {
                         while (rdr.Read())      // should read only one
                         {
-                            dbKey = rdr.GetString(0).ToString();
+                            dbKey = rdr.GetString(0);
                             loadKundeID = rdr.GetString(1);
                         }
                     }
@@ -131,15 +131,15 @@ namespace TL_connect_Edit
                     {
                         while (rdr.Read())      // should read only one
                         {
-                            dbKey = rdr.GetString(0).ToString();
-                            loadKundeID = rdr.GetString(1).ToString();
+                            dbKey = rdr.GetString(0);
+                            loadKundeID = rdr.GetString(1);
                         }
                     }
                     else { Console.WriteLine("No rows found."); }
                     rdr.Close();
                 }
             }
-            return dbKey == KeyToValidate ? true : false;
+            return dbKey == KeyToValidate;
         }
     }
 }

@@ -197,7 +197,7 @@ namespace TL_connect_Edit
                 {
                     while (reader.Read())
                     {
-                        lstKategori.Items.Add(reader.GetString(0).ToString());
+                        lstKategori.Items.Add(reader.GetString(0));
                     }
                 }
                 else
@@ -231,7 +231,7 @@ namespace TL_connect_Edit
                 {
                     while (reader.Read())
                     {
-                        lstKategori.Items.Add(reader.GetString(0).ToString());
+                        lstKategori.Items.Add(reader.GetString(0));
                     }
                 }
                 else
@@ -322,7 +322,7 @@ namespace TL_connect_Edit
                     {
                         if (!reader.IsDBNull(0))
                         {
-                            lstSubKategori.Items.Add(reader.GetString(0).ToString());
+                            lstSubKategori.Items.Add(reader.GetString(0));
                         }
                     }
                 }
@@ -358,9 +358,9 @@ namespace TL_connect_Edit
                 {
                     while (reader.Read())
                     {
-                        if (!reader.IsDBNull(0) && reader.GetString(0).ToString() != string.Empty)
+                        if (!reader.IsDBNull(0) && reader.GetString(0) != string.Empty)
                         {
-                            lstSubKategori.Items.Add(reader.GetString(0).ToString());
+                            lstSubKategori.Items.Add(reader.GetString(0));
                         }
                     }
                 }
@@ -831,7 +831,7 @@ namespace TL_connect_Edit
         private bool GetUsername(ref string uName)
         {
             // Holder styr på brugernavn
-            string sUname = HttpContext.Current.User.Identity.Name.ToString();
+            string sUname = HttpContext.Current.User.Identity.Name;
 
             if (sUname != string.Empty)
             {
@@ -971,7 +971,7 @@ namespace TL_connect_Edit
                     {
                         while (reader.Read())
                         {
-                            _userApiKey = reader.GetString(0).ToString();
+                            _userApiKey = reader.GetString(0);
                             loadKundeID = reader.GetString(1);
                         }
                     }
@@ -997,8 +997,8 @@ namespace TL_connect_Edit
                     {
                         while (reader.Read())
                         {
-                            _userApiKey = reader.GetString(0).ToString();
-                            loadKundeID = reader.GetString(1).ToString();
+                            _userApiKey = reader.GetString(0);
+                            loadKundeID = reader.GetString(1);
                         }
                     }
                     else

@@ -227,7 +227,7 @@ namespace TL_connect_Edit
         }
         private bool GetUsername(ref string uName)
         {
-            string windowsLoginName = System.Web.HttpContext.Current.User.Identity.Name.ToString();
+            string windowsLoginName = System.Web.HttpContext.Current.User.Identity.Name;
             if (windowsLoginName != String.Empty)
             {
                 uName = windowsLoginName.Substring(windowsLoginName.LastIndexOf("\\") + 1);
@@ -242,7 +242,7 @@ namespace TL_connect_Edit
 
         private bool hasAccess(string[] usersandgroups)
         {
-            string username = System.Web.HttpContext.Current.User.Identity.Name.ToString().ToLower();
+            string username = System.Web.HttpContext.Current.User.Identity.Name.ToLower();
             if(usersandgroups.Contains(username.Substring(username.LastIndexOf("\\") + 1), StringComparer.OrdinalIgnoreCase))
             {
                 return true;
@@ -584,7 +584,6 @@ namespace TL_connect_Edit
             {
                 noter.Add(odr.GetString(0));
                 brugere.Add(odr.GetString(1));
-                odr.GetDateTime(2);
                 datoer.Add(odr.GetDateTime(2).ToString());
                 rekordAntal++;
             }
@@ -616,17 +615,17 @@ namespace TL_connect_Edit
 
                 TableCell cellBruger = new TableCell();
                 cellBruger.Width = new Unit("15%");
-                cellBruger.Text = HttpUtility.HtmlEncode(brugere[i].ToString());
+                cellBruger.Text = HttpUtility.HtmlEncode(brugere[i]);
                 row.Cells.Add(cellBruger);
 
                 TableCell cellDatotid = new TableCell();
                 cellDatotid.Width = new Unit("20%");
-                cellDatotid.Text = datoer[i].ToString();
+                cellDatotid.Text = datoer[i];
                 row.Cells.Add(cellDatotid);
 
                 TableCell cellNote = new TableCell();
                 cellNote.Width = new Unit("65%");
-                cellNote.Text = HttpUtility.HtmlEncode(noter[i].ToString());
+                cellNote.Text = HttpUtility.HtmlEncode(noter[i]);
                 row.Cells.Add(cellNote);
             }
 
@@ -659,7 +658,7 @@ namespace TL_connect_Edit
             //Ensure valid page data before save
             try
             {
-                int pageCheck = int.Parse(txtFraSide.Text);
+                int.Parse(txtFraSide.Text);
             }
             catch
             {
@@ -667,7 +666,7 @@ namespace TL_connect_Edit
             }
             try
             {
-                int pageCheck = int.Parse(txtTilSide.Text);
+                int.Parse(txtTilSide.Text);
             }
             catch
             {
@@ -1029,17 +1028,17 @@ namespace TL_connect_Edit
 
                 TableCell cellBruger = new TableCell();
                 cellBruger.Width = new Unit("15%");
-                cellBruger.Text = HttpUtility.HtmlEncode(brugere[i].ToString());
+                cellBruger.Text = HttpUtility.HtmlEncode(brugere[i]);
                 row.Cells.Add(cellBruger);
 
                 TableCell cellDatotid = new TableCell();
                 cellDatotid.Width = new Unit("20%");
-                cellDatotid.Text = datoer[i].ToString();
+                cellDatotid.Text = datoer[i];
                 row.Cells.Add(cellDatotid);
 
                 TableCell cellNote = new TableCell();
                 cellNote.Width = new Unit("65%");
-                cellNote.Text = HttpUtility.HtmlEncode(noter[i].ToString());
+                cellNote.Text = HttpUtility.HtmlEncode(noter[i]);
                 row.Cells.Add(cellNote);
             }
 
@@ -1072,7 +1071,7 @@ namespace TL_connect_Edit
             //Ensure valid page data before save
             try
             {
-                int pageCheck = int.Parse(txtFraSide.Text);
+                int.Parse(txtFraSide.Text);
             }
             catch
             {
@@ -1080,7 +1079,7 @@ namespace TL_connect_Edit
             }
             try
             {
-                int pageCheck = int.Parse(txtTilSide.Text);
+                int.Parse(txtTilSide.Text);
             }
             catch
             {
@@ -1121,7 +1120,7 @@ namespace TL_connect_Edit
                         //Get first row only
                         while (odr.Read())
                         {
-                            key = odr.GetString(0).ToString();
+                            key = odr.GetString(0);
                             loadKundeID = odr.GetString(1);
                         }
                     }
@@ -1147,8 +1146,8 @@ namespace TL_connect_Edit
                         //Get first row only
                         while (odr.Read())
                         {
-                            key = odr.GetString(0).ToString();
-                            loadKundeID = odr.GetString(1).ToString();
+                            key = odr.GetString(0);
+                            loadKundeID = odr.GetString(1);
                         }
                     }
                     else

@@ -129,9 +129,7 @@ namespace TL_connect_Edit
                       }
                     }
 
-                    string returnString = "";
-                    returnString = returnValue_Name == null ? "Ingen lokation fundet" : "Forekomst i " + (returnValue_Name + (_komkode != null && _komkode.Length > 1 ? " kommuner." : " kommune."));
-                    return returnString;
+                    return returnValue_Name == null ? "Ingen lokation fundet" : "Forekomst i " + (returnValue_Name + (_komkode != null && _komkode.Length > 1 ? " kommuner." : " kommune."));
                 }
             }
             public string Type
@@ -408,7 +406,7 @@ namespace TL_connect_Edit
 
             if (ConfigurationManager.AppSettings["PaginationPageSize"] != null)
             {
-                var x1 = Int32.TryParse(ConfigurationManager.AppSettings["PaginationPageSize"], out _pageSize);
+                Int32.TryParse(ConfigurationManager.AppSettings["PaginationPageSize"], out _pageSize);
             }
 
             if (ConfigurationManager.AppSettings["searchpermissions"] != null)
@@ -429,7 +427,7 @@ namespace TL_connect_Edit
             userName = "...";
 
             var username = "";
-            var stat = GetUsername(out username);
+            GetUsername(out username);
 
             // Is the key being passed as querystring param?
             string dokID = Request.QueryString["dokID"];
@@ -522,7 +520,7 @@ namespace TL_connect_Edit
         private bool GetUsername(out string uName)
         {
             //first get the current windows user name
-            string userName = HttpContext.Current.User.Identity.Name.ToString();
+            string userName = HttpContext.Current.User.Identity.Name;
             if (userName != string.Empty)
             {
                 uName = userName.Substring(userName.LastIndexOf("\\") + 1);
@@ -538,7 +536,7 @@ namespace TL_connect_Edit
         private bool hasAccess(string[] usersandgroups)
         {
             //first get the current windows user name
-            string userName = HttpContext.Current.User.Identity.Name.ToString().ToLower();
+            string userName = HttpContext.Current.User.Identity.Name.ToLower();
             string searchname = userName.Substring(userName.LastIndexOf("\\") + 1);
             
             //check the username is what we are looking for
@@ -566,7 +564,7 @@ namespace TL_connect_Edit
                                 return true;
                             }
                         }
-                        catch (Exception ex)
+                        catch (Exception)
                         {
                             ; //A translation error occurred and may be ignored
                         }
@@ -858,7 +856,7 @@ namespace TL_connect_Edit
                            {
                                while (reader.Read())
                                {
-                                   loadKey = reader.GetString(0).ToString();
+                                   loadKey = reader.GetString(0);
                                    loadKundeID = reader.GetString(1);  
                                }
                            }
@@ -887,8 +885,8 @@ namespace TL_connect_Edit
                            {
                                while (reader.Read())
                                {
-                                   loadKey = reader.GetString(0).ToString();
-                                   loadKundeID = reader.GetString(1).ToString(); 
+                                   loadKey = reader.GetString(0);
+                                   loadKundeID = reader.GetString(1); 
     
                                }
                            }
@@ -901,7 +899,7 @@ namespace TL_connect_Edit
                      }
                  }
             }
-            return loadKey == KeyToValidate ? true : false;
+            return loadKey == KeyToValidate;
         }
     }
 }
