@@ -881,12 +881,12 @@ namespace TL_connect_Edit
 
         private async Task ChangeApiKey(string newkey, string oldkey)
         {
-            string aa = JsonConvert.SerializeObject(new
+            string json = JsonConvert.SerializeObject(new
             {
                 apikey = newkey
             });
             var client = new HttpClient();
-            var content = new StringContent(aa, Encoding.UTF8, "application/json");
+            var content = new StringContent(json, Encoding.UTF8, "application/json");
 
             client.BaseAddress = new Uri(ConfigurationManager.AppSettings["adminURL"] + loadKundeID + "?token=" + oldkey);
             var response = await client.PostAsync("", content);

@@ -116,20 +116,20 @@ namespace TL_connect_Edit
             {
                 get
                 {
-                    string returnValue_Komkode = null;
-                    string returnValue_Name = null;
+                    string kommuneNavn = null;
+                    string kommuneNavne = null;
                     if (_komkode != null)
                     {
                       foreach (string komKode in _komkode)
                       {
-                          if (_kommuneDict.TryGetValue(komKode, out returnValue_Komkode))
+                          if (_kommuneDict.TryGetValue(komKode, out kommuneNavn))
                           {
-                            returnValue_Name = returnValue_Name == null ? returnValue_Komkode : returnValue_Name + ", " + returnValue_Komkode;
+                            kommuneNavne = kommuneNavne == null ? kommuneNavn : kommuneNavne + ", " + kommuneNavn;
                           }
                       }
                     }
 
-                    return returnValue_Name == null ? "Ingen lokation fundet" : "Forekomst i " + (returnValue_Name + (_komkode != null && _komkode.Length > 1 ? " kommuner." : " kommune."));
+                    return kommuneNavne == null ? "Ingen lokation fundet" : "Forekomst i " + (kommuneNavne + (_komkode != null && _komkode.Length > 1 ? " kommuner." : " kommune."));
                 }
             }
             public string Type
@@ -620,11 +620,11 @@ namespace TL_connect_Edit
             }
 
             var kom_kode = _allkommuner ? string.Empty : ConfigurationManager.AppSettings["komkode"];
-            var ki = kom_kode.Split(',');
+            var kommunekoder = kom_kode.Split(',');
             try
             {
                 if (kom_kode == "")
-                    ki = null;
+                    kommunekoder = null;
 
                 string data;
                 if (urlToInvoke.Contains("phrase"))
@@ -633,7 +633,7 @@ namespace TL_connect_Edit
                   var content = new PhraseQuery<string>(txtSearchServitut.Text);
                   data = JsonConvert.SerializeObject(content);
                 }
-                else if (ki == null)
+                else if (kommunekoder == null)
                 {
                   //All kommuner
                   var content = new TextQuery<string>(txtSearchServitut.Text);
@@ -642,7 +642,7 @@ namespace TL_connect_Edit
                 else
                 {
                   // Including kommune search
-                  var content = new KommuneQuery<string, string[]>(txtSearchServitut.Text, ki);
+                  var content = new KommuneQuery<string, string[]>(txtSearchServitut.Text, kommunekoder);
                   data = JsonConvert.SerializeObject(content);
                 }
                 var encoding = new UTF8Encoding();
@@ -743,7 +743,7 @@ namespace TL_connect_Edit
 
                     Repeater1.DataSource = aktResultList;
                     Repeater1.DataBind();
-                    HandlePaging();
+                    BindPageNumbers();
                 }
                 else
                 {
@@ -761,7 +761,7 @@ namespace TL_connect_Edit
             }
         }
 
-        private void HandlePaging()
+        private void BindPageNumbers()
         {
             DataTable dt = new DataTable();
             dt.Columns.Add("PageIndex"); //Start from 0
