@@ -399,11 +399,8 @@ namespace TL_connect_Edit
             cmd.Parameters.AddWithValue("subKat", this.txtSubKat.Text);
             cmd.ExecuteNonQuery();
 
-            using SqlConnection conn2 = new SqlConnection(cs);
-            conn2.Open();
-
             string qry2 = "DELETE " + dbSchema + ".kategori WHERE kategori = @kat and (underkategori is null or underkategori = '')";
-            SqlCommand cmd2 = new SqlCommand(qry2, conn2);
+            SqlCommand cmd2 = new SqlCommand(qry2, conn);
             cmd2.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd2.ExecuteNonQuery();
         }
@@ -469,11 +466,8 @@ namespace TL_connect_Edit
             cmd.Parameters.AddWithValue("sord", this.txtSoegeOrd.Text);
             cmd.ExecuteNonQuery();
 
-            using SqlConnection conn2 = new SqlConnection(cs);
-            conn2.Open();
-
             string qry2 = "DELETE " + dbSchema + ".kategori WHERE kategori = @kat and underkategori = @subKat and (soegeord is null or soegeord = '')";
-            SqlCommand cmd2 = new SqlCommand(qry2, conn2);
+            SqlCommand cmd2 = new SqlCommand(qry2, conn);
             cmd2.Parameters.AddWithValue("kat", this.txtKat.Text);
             cmd2.Parameters.AddWithValue("subKat", this.txtSubKat.Text);
             cmd2.ExecuteNonQuery();
