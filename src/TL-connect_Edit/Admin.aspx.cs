@@ -602,7 +602,7 @@ namespace TL_connect_Edit
                 }
 
                 // GEM BUTTON
-                if (saveRecord == true)
+                if (saveRecord)
                 {
                     if (dbType == "postgres")
                     {
@@ -711,7 +711,7 @@ namespace TL_connect_Edit
                 }
 
                 // GEM BUTTON
-                if (saveRecord == true)
+                if (saveRecord)
                 {
                     if (dbType == "postgres")
                     {
@@ -829,7 +829,7 @@ namespace TL_connect_Edit
 
             if (sUname != string.Empty)
             {
-                uName = sUname.Substring((sUname.LastIndexOf("\\") + 1));
+                uName = sUname.Substring(sUname.LastIndexOf("\\") + 1);
                 return true;
             }
             else

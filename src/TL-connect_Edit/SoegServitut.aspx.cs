@@ -648,7 +648,7 @@ namespace TL_connect_Edit
                 var encoding = new UTF8Encoding();
                 var postdata = encoding.GetBytes(data);
 
-                var searchURL = urlToInvoke + "&exact=" + (_exact.ToString()).ToLower() + "&fromidx=" + CurrentPage * _pageSize + "&size=" + _pageSize;
+                var searchURL = urlToInvoke + "&exact=" + _exact.ToString().ToLower() + "&fromidx=" + CurrentPage * _pageSize + "&size=" + _pageSize;
                 var request = (HttpWebRequest) WebRequest.Create(searchURL);
                 
                 request.Method = "POST";
